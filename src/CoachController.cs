@@ -240,7 +240,7 @@ public class CoachController : Singleton<CoachController> {
     void Update (){
         // The message may show only before the run-up begins, and is cleared as soon as the throw
         // phase moves on.
-        if (player.GetCurrentThrowPhase() == JavelinThrowPhase.Initial) {
+        if (player.GetCurrentThrowPhase() == PlayerControl.ThrowPhase.Starting) {
             if (Time.time - levelStartTime > 0.7f && !ourMessage.gameObject.activeInHierarchy && !GameManager.Instance.IsGameMenuOn()) {
                 ourMessage.gameObject.SetActive(true);
             }

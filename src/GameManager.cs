@@ -728,7 +728,7 @@ public class GameManager : Singleton<GameManager> {
     }
 
     public void EnableGameInfoWindow() {
-        if (gameMenuWindow.currentOperation == WindowController.Operation.Nothing && gameInfoWindow.currentOperation == WindowController.Operation.Nothing) {
+        if (gameMenuWindow.currentOperation == WindowController.WindowOperation.none && gameInfoWindow.currentOperation == WindowController.WindowOperation.none) {
             gameMenuWindow.DeactivateWindow();
             gameInfoWindow.ActivateWindow();
         }
@@ -819,7 +819,7 @@ public class GameManager : Singleton<GameManager> {
             Application.CaptureScreenshot(Application.persistentDataPath + "/screenshot.png", 2);
         }
 
-        if (shouldAskCountryCode && player.GetCurrentThrowPhase() == PlayerControl.ThrowPhase.Walking) {
+        if (shouldAskCountryCode && player.GetCurrentThrowPhase() == PlayerControl.ThrowPhase.Starting) {
             EnableCountrySelection ();
             if (countrySelectionWindow.gameObject.activeInHierarchy) {
                 shouldAskCountryCode = false;
@@ -1371,7 +1371,7 @@ public class GameManager : Singleton<GameManager> {
     }
 
     IEnumerator RefreshMenuAfterReceivingScores() {
-        if (leaderboardsWindow.gameObject.activeInHierarchy && leaderboardsWindow.currentOperation == WindowController.Operation.Nothing) {
+        if (leaderboardsWindow.gameObject.activeInHierarchy && leaderboardsWindow.currentOperation == WindowController.WindowOperation.none) {
             leaderboardsWindow.DeactivateWindow();
             int throwNumStart = GameManager.Instance.GetThrowNumber();
             yield return new WaitForSeconds(leaderboardsWindow.moveAnimationTime);

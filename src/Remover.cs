@@ -11,7 +11,7 @@ public class Remover : MonoBehaviour {
 		//When the player hits the trigger, he reloads the game
 		if(col.gameObject.tag == "Player")
 		{
-			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<CameraFollow>().enabled = false;
+			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<FollowPlayer>().enabled = false;
 			if(GameObject.FindGameObjectWithTag("HealthBar").activeSelf){
 				GameObject.FindGameObjectWithTag("HealthBar").SetActive(false);
 			}	

@@ -1,0 +1,61 @@
+// Stand-in for the 2D Toolkit UI and sprite parts the scripts use: text meshes, UI items with
+// press/release/click events, touches, sprites and scrollable areas. Nothing is drawn.
+using System;
+using UnityEngine;
+
+public class tk2dTextMesh : MonoBehaviour {
+    public string text = "";
+    public void Commit() { }
+    /// <summary>The font holds printable ASCII only.</summary>
+    public bool HasUnsupportedCharacters(string s) {
+        foreach (char c in s) {
+            if (c < 32 || c > 126) return true;
+        }
+        return false;
+    }
+}
+
+public struct tk2dUITouch {
+    public TouchPhase phase;
+    public int fingerId;
+    public Vector2 position, deltaPosition;
+    public float deltaTime;
+    public tk2dUITouch(TouchPhase phase, int fingerId, Vector2 position, Vector2 deltaPosition, float deltaTime) {
+        this.phase = phase;
+        this.fingerId = fingerId;
+        this.position = position;
+        this.deltaPosition = deltaPosition;
+        this.deltaTime = deltaTime;
+    }
+}
+
+public class tk2dUIItem : MonoBehaviour {
+    public event Action OnDown, OnRelease, OnClick;
+    bool pressed;
+    tk2dUITouch touch;
+
+    public tk2dUITouch Touch { get { return touch; } }
+
+    public void Press(tk2dUITouch touch) {
+        this.touch = touch;
+        pressed = true;
+        OnDown?.Invoke();
+    }
+
+    public void Release() {
+        OnRelease?.Invoke();
+        if (pressed) {
+            pressed = false;
+            OnClick?.Invoke();
+        }
+    }
+}
+
+public class tk2dSprite : MonoBehaviour {
+    public Color color = Color.white;
+}
+
+public class tk2dUIScrollableArea : MonoBehaviour {
+    public float ContentLength;
+    public float Value;
+}
