@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+public class ThrowTests {
+    [Fact]
+    public void RunUpAndThrowScoresShowsTheResultAndKeepsTheBest() {
+        string dir = Play.TempDir();
+        float best;
+        using (Session session = new Session(dir)) {
+            Play.Throw(session);
+            session.Execute("wait 6");
+            best = Score.Instance.score;
+            Assert.True(best > 10, "score " + best);
+            Assert.Equal("Result " + string.Format("{0:0.00}", best) + " m", Play.Text("HeadingGolden"));
+            Assert.Equal("First Result Ever " + string.Format("{0:0.00}", best) + " m!", Play.Text("BestEverGolden"));
+            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+
+            session.Execute("key Return");
+            session.Execute("wait 1");
+            Assert.Equal(1, GameManager.Instance.GetThrowNumber());
+            Assert.NotNull(GameObject.Find("AlltimeBestFlag(Clone)"));
+            Assert.StartsWith("Coach: ", Play.Text("CoachMessage"));
+            Assert.Empty(Engine.exceptions);
+        }
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+            Assert.Equal(best, GameManager.Instance.todaysBestResult);
+            Assert.Equal(1, GameManager.Instance.gameStartCount);
+        }
+    }
+
+    [Fact]
+    public void SlidingPastTheThrowLineStepsOverAndReloadsWithNoScore() {
+        using (Session session = new Session(Play.TempDir())) {
+            Play.RunUp(session);
+            session.Execute("keydown Space");
+            session.Execute("wait 2");
+            Assert.Equal("Stepped over!", Play.Text("Score"));
+            session.Execute("wait 2");
+            Assert.Equal(1, GameManager.Instance.GetThrowNumber());
+            Assert.Equal(0, GameManager.Instance.AlltimeBestResult);
+            Assert.Null(Session.Find("ResultWindow"));
+            session.Execute("keyup Space");
+        }
+    }
+}
+
+public class SaveLoadTests {
+    static string ThrowAndSave(out float best) {
+        string dir = Play.TempDir();
+        using (Session session = new Session(dir)) {
+            Play.Throw(session);
+            session.Execute("wait 6");
+            best = GameManager.Instance.AlltimeBestResult;
+        }
+        return dir;
+    }
+
+    static void EditSave(string dir, string key, string value) {
+        string file = Path.Combine(dir, "PlayerPrefs.json");
+        Dictionary<string, string> prefs = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file));
+        prefs[key] = value;
+        File.WriteAllText(file, JsonSerializer.Serialize(prefs));
+    }
+
+    [Fact]
+    public void AnEditedBestFailsTheChecksumAndResetsTheScores() {
+        string dir = ThrowAndSave(out float best);
+        EditSave(dir, "ATBEST", "f:240");
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(0, GameManager.Instance.AlltimeBestResult);
+            Assert.Empty(GameManager.Instance.superSkillDistances);
+            Assert.Contains("Error: SaveLoad::LoadV3 - wrong checksum in saved game, resetting scores", Engine.log);
+        }
+    }
+
+    [Fact]
+    public void AVersion2SaveLoadsAndIsWrittenBackAsVersion3() {
+        string dir = ThrowAndSave(out float best);
+        EditSave(dir, "PrefsVersion", "s:2");
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+            SaveLoad.Save();
+        }
+        Assert.Contains("\"PrefsVersion\":\"s:3\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+            Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
+        }
+    }
+}
