@@ -32,7 +32,8 @@ public class ScoresServer : IDisposable {
     public ScoresServer(string appId, string appKey, string storePath) {
         this.appId = appId;
         this.appKey = appKey;
-        this.storePath = storePath;
+        this.storePath = Path.GetFullPath(storePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(this.storePath));
         entries = File.Exists(storePath) ? JsonSerializer.Deserialize<List<Entry>>(File.ReadAllText(storePath)) : new List<Entry>();
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
