@@ -1720,7 +1720,7 @@ public class GameManager : Singleton<GameManager> {
         }
 
         GA.API.Design.NewEvent("InviteFriends:Started", Time.realtimeSinceStartup);
-        FB.AppRequest("Try Javelin Masters!", null, "", null, null, "", "", null);
+        FB.AppRequest("Try Javelin Masters!", null, "", null, null, "", "", FBInviteCallback);
     }
 
     private void FBInviteCallback(FBResult result) {
