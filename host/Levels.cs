@@ -8,7 +8,7 @@ public static class Levels {
     public const string AppId = "javelinmasters";
     public const string AppKey = "local-stand-in-key";
     public const float ThrowLineX = 60f;
-    public const float ThrowStartLineX = 55f;
+    public const float ThrowStartLineX = 52f;
     static string scoresEndPoint;
 
     public static void Register(string endPoint) {

@@ -204,6 +204,7 @@ public class CoachController : Singleton<CoachController> {
             }
 
             if (!GameManager.Instance.IsGameMenuOn()) {
+                AudioSource.PlayClipAtPoint(STools.RandomSelect(audioClips), transform.position);
             }
             
 

@@ -500,6 +500,9 @@ public class GameManager : Singleton<GameManager> {
 
         if (gameStartCount == 0 && throwNumber == 0) {
             // welcome window activated from game code
+            welcomeWindow = Instantiate(welcomeWindowPrefab) as WelcomeWindowController;
+            welcomeWindow.transform.parent = centerCameraAnchor;
+            welcomeWindow.ActivateWindow();
         } else {
             // deactivate if any welcome animation gets stuck
             helpButton.gameObject.GetComponent<SimpleObjectMover>().enabled = false;

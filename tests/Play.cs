@@ -15,19 +15,31 @@ public static class Play {
         return go == null ? null : go.GetComponent<tk2dTextMesh>().text;
     }
 
+    /// <summary>Closes the first start's welcome window, which runs the help demo.</summary>
+    public static void Welcome(Session session) {
+        session.Execute("wait 0.2");
+        session.Execute("key Return");
+        session.Execute("wait 25");
+    }
+
     /// <summary>Waits for a 45 degree javelin, then taps the feet in turn up to the start line.</summary>
     public static void RunUp(Session session) {
-        session.Execute("wait 1.5");
+        session.Execute("wait 0.2");
+        for (int i = 0; i < 200 && Mathf.Abs(Player.javelin.transform.localEulerAngles.z - 45) > 5; i++) {
+            session.Execute("wait 0.0167");
+        }
         for (int i = 0; i < 100 && Player.transform.position.x < Levels.ThrowStartLineX - 1.5f; i++) {
             session.Execute(i % 2 == 0 ? "tap RunRightFootButton" : "tap RunLeftFootButton");
             session.Execute("wait 0.25");
         }
     }
 
-    public static void Throw(Session session, float aimSeconds = 0.3f) {
+    /// <summary>A run-up and a throw with the throw button, then the javelin's flight.</summary>
+    public static void Throw(Session session) {
         RunUp(session);
-        session.Execute("keydown Space");
-        session.Execute("wait " + aimSeconds);
-        session.Execute("keyup Space");
+        session.Execute("press ThrowButton");
+        session.Execute("wait 0.3");
+        session.Execute("release ThrowButton");
+        session.Execute("wait 6");
     }
 }

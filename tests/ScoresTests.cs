@@ -19,7 +19,6 @@ public class ScoresTests {
         float best;
         using (Session session = new Session(dir, Profile(dir), scores)) {
             Play.Throw(session);
-            session.Execute("wait 6");
             best = Score.Instance.score;
             session.Execute("send ResultWindow ShowLeaderBoards");
             session.Execute("wait 1");
@@ -35,7 +34,6 @@ public class ScoresTests {
             Assert.Equal(best, gm.WorldDailyTop.GetScore(0).Value, 2);
 
             Play.Throw(session);
-            session.Execute("wait 6");
             float mine = Score.Instance.score;
             session.Execute("send ResultWindow ShowLeaderBoards");
             session.Execute("wait 1.5");
@@ -62,7 +60,6 @@ public class ScoresTests {
         using (Session session = new Session(Play.TempDir())) {
             SelsarenScoresApi.Instance.appKey = "wrong";
             Play.Throw(session);
-            session.Execute("wait 6");
             Assert.Contains("Warning: GameManager::GetScoresFromServer - server ignored our score fetch request", Engine.log);
             Assert.False(GameManager.Instance.worldTopFetched);
             Assert.Equal("Fetching World Top ...", Play.Text("WorldTop"));

@@ -10,7 +10,13 @@ public class ThrowTests {
         string dir = Play.TempDir();
         float best;
         using (Session session = new Session(dir)) {
-            Play.Throw(session);
+            Play.Welcome(session);
+            Assert.Equal(1, GameManager.Instance.GetThrowNumber());
+            Assert.Equal(0, GameManager.Instance.AlltimeBestResult);
+            Play.RunUp(session);
+            session.Execute("keydown Space");
+            session.Execute("wait 0.3");
+            session.Execute("keyup Space");
             session.Execute("wait 6");
             best = Score.Instance.score;
             Assert.True(best > 10, "score " + best);
@@ -20,7 +26,7 @@ public class ThrowTests {
 
             session.Execute("key Return");
             session.Execute("wait 1");
-            Assert.Equal(1, GameManager.Instance.GetThrowNumber());
+            Assert.Equal(2, GameManager.Instance.GetThrowNumber());
             Assert.NotNull(GameObject.Find("AlltimeBestFlag(Clone)"));
             Assert.StartsWith("Coach: ", Play.Text("CoachMessage"));
             Assert.Empty(Engine.exceptions);
@@ -37,14 +43,13 @@ public class ThrowTests {
     public void SlidingPastTheThrowLineStepsOverAndReloadsWithNoScore() {
         using (Session session = new Session(Play.TempDir())) {
             Play.RunUp(session);
-            session.Execute("keydown Space");
-            session.Execute("wait 2");
+            session.Execute("press ThrowButton");
+            session.Execute("wait 3");
             Assert.Equal("Stepped over!", Play.Text("Score"));
             session.Execute("wait 2");
             Assert.Equal(1, GameManager.Instance.GetThrowNumber());
             Assert.Equal(0, GameManager.Instance.AlltimeBestResult);
             Assert.Null(Session.Find("ResultWindow"));
-            session.Execute("keyup Space");
         }
     }
 }
@@ -54,7 +59,6 @@ public class SaveLoadTests {
         string dir = Play.TempDir();
         using (Session session = new Session(dir)) {
             Play.Throw(session);
-            session.Execute("wait 6");
             best = GameManager.Instance.AlltimeBestResult;
         }
         return dir;
