@@ -10,9 +10,12 @@ public static class Play {
 
     public static PlayerControl Player { get { return GameObject.Find("JavelinMan").GetComponent<PlayerControl>(); } }
 
-    public static string Text(string name) {
-        GameObject go = Session.Find(name);
-        return go == null ? null : go.GetComponent<tk2dTextMesh>().text;
+    /// <summary>The text of a shown text mesh, by name or as "Window/Child".</summary>
+    public static string Text(string path) {
+        string[] parts = path.Split('/', 2);
+        GameObject go = Session.Find(parts[0]);
+        if (go != null && parts.Length > 1) go = go.transform.Find(parts[1])?.gameObject;
+        return go == null || !go.activeInHierarchy ? null : go.GetComponent<tk2dTextMesh>().text;
     }
 
     /// <summary>Closes the first start's welcome window, which runs the help demo.</summary>
@@ -41,5 +44,20 @@ public static class Play {
         session.Execute("wait 0.3");
         session.Execute("release ThrowButton");
         session.Execute("wait 6");
+    }
+}
+
+public static class Console2 {
+    /// <summary>What the commands print, as the user would read it.</summary>
+    public static string Output(Session session, params string[] lines) {
+        System.IO.TextWriter before = System.Console.Out;
+        System.IO.StringWriter captured = new System.IO.StringWriter();
+        System.Console.SetOut(captured);
+        try {
+            foreach (string line in lines) session.Execute(line);
+        } finally {
+            System.Console.SetOut(before);
+        }
+        return captured.ToString();
     }
 }

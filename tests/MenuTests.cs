@@ -1,0 +1,167 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests {
+    static bool Shown(string name) { return Session.Find(name) != null; }
+
+    static Vector3 Screen(string name) {
+        return Camera.main.WorldToScreenPoint(Session.Find(name).transform.position);
+    }
+
+    static void Touch(Session session, string phase, Vector3 at) {
+        session.Execute("touch " + phase + " " + at.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + at.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+    }
+
+    [Fact]
+    public void TheGameMenuPausesPlayAndItsButtonsReachTheirWindows() {
+        using (Session session = new Session(Play.TempDir())) {
+            Play.Welcome(session);
+            session.Execute("key Escape");
+            session.Execute("wait 1");
+            Assert.True(GameManager.Instance.IsGameMenuOn());
+            Assert.True(AdManager.Instance.showing);
+            Assert.False(Shown("ThrowButton"));
+            Assert.False(Play.Player.enabled);
+
+            session.Execute("send GameMenuWindow Continue");
+            session.Execute("wait 0.1");
+            Assert.False(Shown("ThrowButton"));
+            session.Execute("wait 0.6");
+            Assert.True(Shown("ThrowButton"));
+            Assert.True(Play.Player.enabled);
+            Assert.False(GameManager.Instance.IsGameMenuOn());
+
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            Assert.Contains("OpenURL: market://search?q=pub:Selsaren", Console2.Output(session, "send GameMenuWindow SelsarenGames"));
+            session.Execute("send GameMenuWindow GameInfo");
+            session.Execute("wait 1");
+            Assert.Equal("Javelin Masters 1.4.2", Play.Text("GameInfoWindow/Heading"));
+            Assert.Contains("OpenURL: http://www.game-site.example/privacypolicy.php", Console2.Output(session, "send GameInfoWindow PrivacyPolicy"));
+            session.Execute("send GameInfoWindow Continue");
+            session.Execute("wait 1");
+            Assert.False(Shown("GameInfoWindow"));
+            Assert.True(Shown("ThrowButton"));
+
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            Assert.False(session.Execute("send GameMenuWindow ExitGame"));
+        }
+    }
+
+    [Fact]
+    public void SettingsToggleTheSoundAndHideLogoutForAnUnknownPlayer() {
+        using (Session session = new Session(Play.TempDir())) {
+            Play.Welcome(session);
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            session.Execute("send GameMenuWindow Settings");
+            session.Execute("wait 1");
+            Assert.True(Shown("SettingsWindow"));
+            Assert.False(GameManager.Instance.IsGameMenuOn());
+            Assert.False(Shown("LogoutButton"));
+            session.Execute("send SettingsWindow ToggleSounds");
+            Assert.Equal(0, AudioListener.volume);
+            session.Execute("send SettingsWindow ToggleSounds");
+            Assert.Equal(1, AudioListener.volume);
+            session.Execute("send SettingsWindow Continue");
+            session.Execute("wait 1");
+            Assert.False(Shown("SettingsWindow"));
+            Assert.True(Play.Player.enabled);
+        }
+    }
+
+    [Fact]
+    public void AdjustedControlsAreSavedAndPlacedAtTheNextStart() {
+        string dir = Play.TempDir();
+        Vector3 moved;
+        using (Session session = new Session(dir)) {
+            Play.Welcome(session);
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            session.Execute("send GameMenuWindow AdjustControls");
+            session.Execute("wait 1");
+            Assert.True(GameManager.Instance.adjustingControls);
+            Vector3 start = Screen("ThrowButton");
+            Touch(session, "down", start);
+            session.Execute("wait 0.1");
+            Touch(session, "move", start + new Vector3(-200, 60, 0));
+            session.Execute("wait 0.1");
+            Touch(session, "up", start + new Vector3(-200, 60, 0));
+            session.Execute("wait 0.1");
+            moved = Screen("ThrowButton");
+            Assert.Equal(start.x - 200, moved.x, 0);
+            Assert.Equal(start.y + 60, moved.y, 0);
+            session.Execute("send ControlsAdjustWindow Continue");
+            session.Execute("wait 1");
+            Assert.False(GameManager.Instance.adjustingControls);
+        }
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.5");
+            Assert.Equal(moved.x, Screen("ThrowButton").x, 0);
+            Assert.Equal(moved.y, Screen("ThrowButton").y, 0);
+        }
+    }
+
+    [Fact]
+    public void TheSuperSkillWindowExplainsTheSkillParts() {
+        using (Session session = new Session(Play.TempDir())) {
+            Play.Welcome(session);
+            Play.Throw(session);
+            float best = GameManager.Instance.AlltimeBestResult;
+            session.Execute("send ResultWindow Continue");
+            session.Execute("wait 1");
+            Assert.Equal("Super Skill: " + Mathf.RoundToInt(2 * best), Play.Text("SuperSkillText"));
+            session.Execute("tap SuperSkillInfoButton");
+            session.Execute("wait 1");
+            string text = Play.Text("SuperSkillWindow/Explanation");
+            Assert.StartsWith("Train to max up your Super Skill!", text);
+            Assert.EndsWith("Alltime best +" + Mathf.RoundToInt(best) + ". Today +" + Mathf.RoundToInt(best) + ". Earlier +0.", text);
+            session.Execute("send SuperSkillWindow Continue");
+            session.Execute("wait 1");
+            Assert.False(Shown("SuperSkillWindow"));
+        }
+    }
+
+    [Fact]
+    public void AQuickTapOnAFlagSetsTheCountryAndALongPressOrDragDoesNot() {
+        string dir = Play.TempDir();
+        System.IO.Directory.CreateDirectory(dir);
+        string profile = System.IO.Path.Combine(dir, "profile.json");
+        System.IO.File.WriteAllText(profile, "{\"id\": \"100\", \"name\": \"Sam Sample\", \"hometown\": {\"name\": \"Tampere, Finland\"}}");
+        using (Session session = new Session(dir, profile)) {
+            Play.Welcome(session);
+            GameManager.Instance.Loginfb();
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            session.Execute("send GameMenuWindow Continue");
+            session.Execute("wait 1");
+            session.Execute("tap CountryButton");
+            session.Execute("wait 1");
+            List<CountrySelectionEntry> entries = GameManager.Instance.countrySelectionWindow.countrySelectionList.entries;
+            Assert.Equal(CountryArrays.Abbreviations.OrderBy(c => c, System.StringComparer.Ordinal), entries.Select(e => e.GetCountryCode()));
+
+            Vector3 anguilla = Camera.main.WorldToScreenPoint(entries.First(e => e.GetCountryCode() == "AI").transform.position);
+            Touch(session, "down", anguilla);
+            session.Execute("wait 0.5");
+            Touch(session, "up", anguilla);
+            session.Execute("wait 0.1");
+            Touch(session, "down", anguilla);
+            session.Execute("wait 0.05");
+            Touch(session, "move", anguilla + new Vector3(0, 80, 0));
+            Touch(session, "up", anguilla + new Vector3(0, 80, 0));
+            session.Execute("wait 0.1");
+            Assert.Equal("FI", GameManager.Instance.PlayerCountryCode);
+
+            Touch(session, "down", anguilla);
+            Touch(session, "up", anguilla);
+            session.Execute("wait 1");
+            Assert.Equal("AI", GameManager.Instance.PlayerCountryCode);
+            Assert.False(Shown("CountrySelectionWindow"));
+            Assert.Equal("CountryFlag-ai", GameManager.Instance.countryButton.transform.Find("Flag").GetComponent<SpriteRenderer>().sprite.name);
+        }
+        Assert.Contains("\"PCC\":\"s:AI\"", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "PlayerPrefs.json")));
+    }
+}
