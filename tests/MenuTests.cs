@@ -164,4 +164,39 @@ public class MenuTests {
         }
         Assert.Contains("\"PCC\":\"s:AI\"", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "PlayerPrefs.json")));
     }
+
+    [Fact]
+    public void TheRateWindowAsksOnALaterStartAndRatingIsSaved() {
+        string dir = Play.TempDir();
+        using (Session session = new Session(dir)) {
+            Play.Welcome(session);
+            session.Execute("tap GameMenuButton");
+            session.Execute("wait 1");
+            session.Execute("send GameMenuWindow AdjustControls");
+            session.Execute("wait 1");
+            session.Execute("send ControlsAdjustWindow Continue");
+        }
+        string prefs = System.IO.Path.Combine(dir, "PlayerPrefs.json");
+        System.IO.File.WriteAllText(prefs, System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(prefs), "\"AR\":\"i:0\",", ""));
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.True(GameManager.Instance.askRating);
+            for (int i = 0; i < 6; i++) {
+                session.Execute("wait 0.5");
+                session.Execute("tap RunRightFootButton");
+                session.Execute("wait 0.3");
+                session.Execute("tap RestartButton");
+            }
+            session.Execute("wait 1");
+            Assert.Equal(5, GameManager.Instance.GetThrowNumber());
+            Assert.True(Shown("RateWindow"));
+            Assert.Contains("OpenURL: market://details?id=com.selsaren.javelin", Console2.Output(session, "send RateWindow RateGame"));
+            Assert.False(GameManager.Instance.askRating);
+            Assert.Contains("Java: com.selsaren.share.Share.LaunchFacebook(examplepage, YOUR_FACEBOOK_PAGE_ID)", Console2.Output(session, "send RateWindow LikeGame"));
+            session.Execute("send RateWindow Continue");
+            session.Execute("wait 1");
+            Assert.Equal(6, GameManager.Instance.GetThrowNumber());
+        }
+        Assert.Contains("\"AR\":\"i:0\"", System.IO.File.ReadAllText(prefs));
+    }
 }
