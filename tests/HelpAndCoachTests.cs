@@ -66,6 +66,7 @@ public class HelpAndCoachTests {
             Comment(session, 75, 0, 45, "Decent throw.\n(Work on running faster.|Try to run faster.|Run as fast as you can.)", "NeutralFace");
             Comment(session, 60, 0.8f, 45, "Throw start was way too late.", "NeutralFace");
             Comment(session, 30, 0, 10, "(Try to aim higher.|Aim higher.|Try aiming higher.)", "InstructFace");
+            AudioSource.lastPlayedClip = null;
             Comment(session, 30, 0, 70, "(Try to aim lower.|Aim lower.|Try aiming lower.)", "InstructFace");
             Assert.NotNull(AudioSource.lastPlayedClip);
         }

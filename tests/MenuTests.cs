@@ -14,6 +14,13 @@ public class MenuTests {
         session.Execute("touch " + phase + " " + at.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + at.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
+    static void OpenMenuAnd(Session session, string button) {
+        session.Execute("tap GameMenuButton");
+        session.Execute("wait 1");
+        session.Execute("send GameMenuWindow " + button);
+        session.Execute("wait 1");
+    }
+
     [Fact]
     public void TheGameMenuPausesPlayAndItsButtonsReachTheirWindows() {
         using (Session session = new Session(Play.TempDir())) {
@@ -55,10 +62,7 @@ public class MenuTests {
     public void SettingsToggleTheSoundAndHideLogoutForAnUnknownPlayer() {
         using (Session session = new Session(Play.TempDir())) {
             Play.Welcome(session);
-            session.Execute("tap GameMenuButton");
-            session.Execute("wait 1");
-            session.Execute("send GameMenuWindow Settings");
-            session.Execute("wait 1");
+            OpenMenuAnd(session, "Settings");
             Assert.True(Shown("SettingsWindow"));
             Assert.False(GameManager.Instance.IsGameMenuOn());
             Assert.False(Shown("LogoutButton"));
@@ -79,10 +83,7 @@ public class MenuTests {
         Vector3 moved;
         using (Session session = new Session(dir)) {
             Play.Welcome(session);
-            session.Execute("tap GameMenuButton");
-            session.Execute("wait 1");
-            session.Execute("send GameMenuWindow AdjustControls");
-            session.Execute("wait 1");
+            OpenMenuAnd(session, "AdjustControls");
             Assert.True(GameManager.Instance.adjustingControls);
             Vector3 start = Screen("ThrowButton");
             Touch(session, "down", start);
@@ -134,10 +135,7 @@ public class MenuTests {
         using (Session session = new Session(dir, profile)) {
             Play.Welcome(session);
             GameManager.Instance.Loginfb();
-            session.Execute("tap GameMenuButton");
-            session.Execute("wait 1");
-            session.Execute("send GameMenuWindow Continue");
-            session.Execute("wait 1");
+            OpenMenuAnd(session, "Continue");
             session.Execute("tap CountryButton");
             session.Execute("wait 1");
             List<CountrySelectionEntry> entries = GameManager.Instance.countrySelectionWindow.countrySelectionList.entries;
@@ -170,10 +168,7 @@ public class MenuTests {
         string dir = Play.TempDir();
         using (Session session = new Session(dir)) {
             Play.Welcome(session);
-            session.Execute("tap GameMenuButton");
-            session.Execute("wait 1");
-            session.Execute("send GameMenuWindow AdjustControls");
-            session.Execute("wait 1");
+            OpenMenuAnd(session, "AdjustControls");
             session.Execute("send ControlsAdjustWindow Continue");
         }
         string prefs = System.IO.Path.Combine(dir, "PlayerPrefs.json");

@@ -128,7 +128,7 @@ public class SmallBehaviourTests {
         using (Session session = new Session(Play.TempDir())) {
             session.Execute("wait 0.2");
             for (int i = 0; i < 4; i++) {
-                session.Execute(i % 2 == 0 ? "tap RunRightFootButton" : "tap RunLeftFootButton");
+                session.Execute(i % 2 == 0 ? "key RightArrow" : "key LeftArrow");
                 session.Execute("wait 0.25");
             }
             Vector3 offset = Camera.main.transform.position - GameObject.Find("JavelinMan").transform.position;

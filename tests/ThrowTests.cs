@@ -27,7 +27,7 @@ public class ThrowTests {
             session.Execute("key Return");
             session.Execute("wait 1");
             Assert.Equal(2, GameManager.Instance.GetThrowNumber());
-            Assert.NotNull(GameObject.Find("AlltimeBestFlag(Clone)"));
+            Assert.Equal(Levels.ThrowLineX + best, GameObject.Find("AlltimeBestFlag(Clone)").transform.position.x, 3);
             Assert.StartsWith("Coach: ", Play.Text("CoachMessage"));
             Assert.Empty(Engine.exceptions);
         }
