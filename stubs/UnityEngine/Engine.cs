@@ -408,7 +408,6 @@ namespace UnityEngine {
         static List<Touch> frameTouches = new List<Touch>();
         static bool mouseDown;
         static Vector2 lastTouchPosition;
-        static float lastTouchTime;
 
         public static Touch[] touches { get { return frameTouches.ToArray(); } }
 
@@ -444,14 +443,12 @@ namespace UnityEngine {
                 if (phase != TouchPhase.Began) t.deltaPosition = position - lastTouchPosition;
                 if (phase == TouchPhase.Ended) t.tapCount = 1;
                 lastTouchPosition = position;
-                lastTouchTime = Time.realtimeSinceStartup;
                 frameTouches.Add(t);
             });
         }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(string name) { return down.Contains(ParseKey(name)); }
         public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
         public static float GetAxis(string axis) {
@@ -469,7 +466,6 @@ namespace UnityEngine {
         internal static System.Random rng = new System.Random(1);
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-        public static float value { get { return (float)rng.NextDouble(); } }
     }
 
     public static class Debug {

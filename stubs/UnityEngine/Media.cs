@@ -205,7 +205,6 @@ namespace UnityEngine {
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public Material sharedMaterial = new Material();
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
     }
 
     public class SpriteRenderer : Renderer {

@@ -209,7 +209,6 @@ namespace UnityEngine {
         public Coroutine StartCoroutine(string methodName) {
             return Engine.StartCoroutine(this, (IEnumerator)Engine.FindMethod(GetType(), methodName).Invoke(this, null));
         }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
         public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
     }
 
@@ -236,7 +235,6 @@ namespace UnityEngine {
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Transform root { get { return parentValue == null ? this : parentValue.root; } }
-        public int childCount { get { return children.Count; } }
 
         public Transform parent {
             get { return parentValue; }
@@ -269,7 +267,6 @@ namespace UnityEngine {
             return current;
         }
         public Transform FindChild(string name) { return Find(name); }
-        public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         internal IEnumerable<Transform> Tree() {
