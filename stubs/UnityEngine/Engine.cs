@@ -17,7 +17,7 @@ namespace UnityEngine {
         static List<Object> destroyQueue = new List<Object>();
         static Dictionary<int, Action> levels = new Dictionary<int, Action>();
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static bool building;
+        static bool building, loading;
         static int pendingLevel = -1;
         internal static float frameTime, fixedTime;
         public static bool quitRequested;
@@ -33,7 +33,7 @@ namespace UnityEngine {
             }
             sceneObjects.Clear(); behaviours.Clear(); built.Clear(); coroutines.Clear(); invokes.Clear();
             destroyQueue.Clear(); levels.Clear(); exceptions.Clear(); log.Clear(); layers.Clear();
-            pendingLevel = -1; quitRequested = false; building = false;
+            pendingLevel = -1; quitRequested = false; building = loading = false;
             frameTime = fixedTime = 0;
             Time.Reset();
             Input.Reset();
@@ -58,8 +58,8 @@ namespace UnityEngine {
             }
             Application.loadedLevel = level;
             built.Clear();
-            building = true;
-            try { levels[level](); } finally { building = false; }
+            building = loading = true;
+            try { levels[level](); } finally { building = loading = false; }
             foreach (GameObject go in built.ToList()) {
                 if (go.asset || !go.activeInHierarchy) continue;
                 foreach (Component c in go.components.ToList()) {
@@ -90,7 +90,7 @@ namespace UnityEngine {
 
         internal static void Register(GameObject go) {
             sceneObjects.Add(go);
-            built.Add(go);
+            if (loading) built.Add(go);
         }
 
         internal static void ComponentAdded(Component c) {

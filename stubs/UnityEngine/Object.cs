@@ -34,8 +34,7 @@ namespace UnityEngine {
         }
         public static Object Instantiate(Object original) { return Engine.Instantiate(original); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            Object clone = Engine.Instantiate(original, position, rotation);
-            return clone;
+            return Engine.Instantiate(original, position, rotation);
         }
         public static Object FindObjectOfType(Type type) {
             foreach (GameObject go in Engine.sceneObjects) {
