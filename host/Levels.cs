@@ -5,7 +5,7 @@ using UnityEngine;
 /// inspector values and prefabs that the scripts read. Art is blank and sounds are one silent clip.
 /// </summary>
 public static class Levels {
-    public const string AppId = "javelinmasters";
+    public const string AppId = "javelin";
     public const string AppKey = "local-stand-in-key";
     public const float ThrowLineX = 60f;
     public const float ThrowStartLineX = 52f;
@@ -22,6 +22,7 @@ public static class Levels {
     static GameObject Make(string name, Transform parent = null, float x = 0, float y = 0, float z = 0) {
         GameObject go = new GameObject(name);
         if (parent != null) go.transform.parent = parent;
+        go.transform.localScale = Vector3.one;
         go.transform.localPosition = new Vector3(x, y, z);
         return go;
     }
@@ -120,7 +121,7 @@ public static class Levels {
         mover.scaleAnimationSecondsMax = 1.5f;
         GameObject helpObject = Make("HelpGameObject", anchor);
         helpObject.AddComponent<HelpController>().helpText = Text("HelpText", helpObject.transform, 0, 2.5f);
-        Text("WatermarkText", anchor, -6, -4.4f, "Javelin Masters");
+        Text("WatermarkText", anchor, -6, -4.4f, "Javelin");
         GameObject countryButton = Button("CountryButton", anchor, -1.5f, 4.4f);
         Make("Flag", countryButton.transform).AddComponent<SpriteRenderer>();
         ControlButton("ThrowButton", anchor, 6.5f, -3.4f, false);
@@ -132,7 +133,7 @@ public static class Levels {
         Make("HealthBar", anchor, 0, -4.4f).tag = "HealthBar";
 
         GameObject titleText = Make("TitleText", anchor, 0, -4.4f);
-        titleText.AddComponent<GUIText>().text = "Javelin Masters";
+        titleText.AddComponent<GUIText>().text = "Javelin";
         GameObject titleShadow = Make("TitleShadow", anchor);
         titleShadow.AddComponent<GUIText>();
         titleShadow.AddComponent<ScoreShadow>().guiCopy = titleText;
@@ -168,6 +169,7 @@ public static class Levels {
         manager.selectedButtonColor = new Color(1, 0.8f, 0.2f);
         manager.disabledButtonColor = new Color(0.5f, 0.5f, 0.5f);
         manager.sysFontColor = new Color(0, 0, 0);
+        manager.askRating = true;
 
         manager.distanceFlagPrefab = Flag("DistanceFlag");
         manager.sessionBestFlagPrefab = Flag("TodaysBestFlag");
@@ -217,9 +219,11 @@ public static class Levels {
 
         ScoresWindowController scores = Window<ScoresWindowController>("ScoresWindow");
         Transform s = scores.transform;
-        scores.highScoreList = Make("HighScoreList", s, 0, 2).AddComponent<MenuHighScoreList>();
+        GameObject scoresArea = Make("ScrollArea", s);
+        scoresArea.AddComponent<BoxCollider>().size = new Vector3(12f, 4f, 0.1f);
+        scores.highScoreList = Make("HighScoreList", ScrollContent(scoresArea, 4f), 0, 2).AddComponent<MenuHighScoreList>();
         scores.highScoreList.entryPrefab = listEntry;
-        scores.highScoreList.scrollableArea = Make("ScrollArea", s).AddComponent<tk2dUIScrollableArea>();
+        scores.highScoreList.scrollableArea = scoresArea.GetComponent<tk2dUIScrollableArea>();
         scores.inviteFriendsButton = Make("InviteFriendsButton", s, -4, -4);
         scores.loginFacebookButton = Make("LoginFacebookButton", s, -4, -4);
         scores.nextHighScoreListButton = Make("NextListButton", s, 0, -4);
@@ -250,16 +254,25 @@ public static class Levels {
         Engine.Prefab(countryEntry);
 
         CountrySelectionWindowController countries = Window<CountrySelectionWindowController>("CountrySelectionWindow");
-        GameObject list = Make("CountryList", countries.transform, 7, 3);
-        list.transform.localScale = new Vector3(-0.6f, 0.6f, 1f);
+        GameObject scrollZone = Make("ScrollZone", countries.transform, 0, 0, 2);
+        scrollZone.transform.localScale = new Vector3(0.6f, 0.6f, 1f);
+        BoxCollider zoneBox = scrollZone.AddComponent<BoxCollider>();
+        zoneBox.size = new Vector3(16f / 0.6f, 8f / 0.6f, 0.1f);
+        countries.scrollAreaCollider = zoneBox;
+        GameObject list = Make("CountryList", ScrollContent(scrollZone, 8f / 0.6f), 7f / 0.6f, 3f / 0.6f);
+        list.transform.localScale = new Vector3(-1f, 1f, 1f);
         countries.countrySelectionList = list.AddComponent<MenuCountrySelectionList>();
         countries.countrySelectionList.entryPrefab = selectionEntry;
-        countries.countrySelectionList.scrollableArea = Make("ScrollArea", countries.transform).AddComponent<tk2dUIScrollableArea>();
-        GameObject scrollZone = Make("ScrollZone", countries.transform, 0, 0, 2);
-        BoxCollider zoneBox = scrollZone.AddComponent<BoxCollider>();
-        zoneBox.size = new Vector3(16f, 8f, 0.1f);
-        countries.scrollAreaCollider = zoneBox;
+        countries.countrySelectionList.scrollableArea = scrollZone.GetComponent<tk2dUIScrollableArea>();
         manager.countrySelectionWindowPrefab = Engine.Prefab(countries);
+    }
+
+    /// <summary>A scrollable area on the object, scrolling a new content container that sits at its centre.</summary>
+    static Transform ScrollContent(GameObject area, float visibleLength) {
+        tk2dUIScrollableArea scrollable = area.AddComponent<tk2dUIScrollableArea>();
+        scrollable.contentContainer = Make("Content", area.transform);
+        scrollable.VisibleAreaLength = visibleLength;
+        return scrollable.contentContainer.transform;
     }
 
     static void BuildSplash() {

@@ -55,7 +55,40 @@ public class tk2dSprite : MonoBehaviour {
     public Color color = Color.white;
 }
 
+/// <summary>
+/// A finger that goes down on the area's collider and moves drags the content container with it,
+/// within ContentLength less VisibleAreaLength (in the area's own units).
+/// </summary>
 public class tk2dUIScrollableArea : MonoBehaviour {
-    public float ContentLength;
-    public float Value;
+    public GameObject contentContainer;
+    public float ContentLength, VisibleAreaLength;
+    float value;
+    bool dragging;
+
+    float Range { get { return Mathf.Max(0, ContentLength - VisibleAreaLength); } }
+
+    /// <summary>0 shows the top of the content, 1 its end.</summary>
+    public float Value {
+        get { return value; }
+        set {
+            this.value = Mathf.Clamp01(value);
+            Vector3 p = contentContainer.transform.localPosition;
+            contentContainer.transform.localPosition = new Vector3(p.x, this.value * Range, p.z);
+        }
+    }
+
+    void Update() {
+        foreach (Touch touch in Input.touches) {
+            Ray ray = Camera.main.ScreenPointToRay(touch.position);
+            RaycastHit hit;
+            if (touch.phase == TouchPhase.Began) {
+                dragging = GetComponent<Collider>().Raycast(ray, out hit, 1000f);
+            } else if (touch.phase == TouchPhase.Moved && dragging && Range > 0) {
+                float from = Camera.main.ScreenPointToRay(touch.position - touch.deltaPosition).origin.y;
+                Value += (ray.origin.y - from) / transform.lossyScale.y / Range;
+            } else if (touch.phase == TouchPhase.Ended) {
+                dragging = false;
+            }
+        }
+    }
 }

@@ -39,6 +39,11 @@ public class MenuTests {
             Assert.True(Shown("ThrowButton"));
             Assert.True(Play.Player.enabled);
             Assert.False(GameManager.Instance.IsGameMenuOn());
+            session.Execute("key Escape");
+            session.Execute("wait 1");
+            Assert.True(GameManager.Instance.IsGameMenuOn());
+            session.Execute("send GameMenuWindow Continue");
+            session.Execute("wait 1");
 
             session.Execute("tap GameMenuButton");
             session.Execute("wait 1");
@@ -66,10 +71,8 @@ public class MenuTests {
             Assert.True(Shown("SettingsWindow"));
             Assert.False(GameManager.Instance.IsGameMenuOn());
             Assert.False(Shown("LogoutButton"));
-            session.Execute("send SettingsWindow ToggleSounds");
-            Assert.Equal(0, AudioListener.volume);
-            session.Execute("send SettingsWindow ToggleSounds");
-            Assert.Equal(1, AudioListener.volume);
+            Assert.Contains("Audio: volume 0", Console2.Output(session, "send SettingsWindow ToggleSounds"));
+            Assert.Contains("Audio: volume 1", Console2.Output(session, "send SettingsWindow ToggleSounds"));
             session.Execute("send SettingsWindow Continue");
             session.Execute("wait 1");
             Assert.False(Shown("SettingsWindow"));
@@ -127,11 +130,11 @@ public class MenuTests {
     }
 
     [Fact]
-    public void AQuickTapOnAFlagSetsTheCountryAndALongPressOrDragDoesNot() {
+    public void TheCountryListScrollsByDragAndAQuickTapOnAFlagSetsTheCountry() {
         string dir = Play.TempDir();
         System.IO.Directory.CreateDirectory(dir);
         string profile = System.IO.Path.Combine(dir, "profile.json");
-        System.IO.File.WriteAllText(profile, "{\"id\": \"100\", \"name\": \"Sam Sample\", \"hometown\": {\"name\": \"Tampere, Finland\"}}");
+        System.IO.File.WriteAllText(profile, "{\"id\": \"100\", \"name\": \"Sam Sample\", \"hometown\": {\"name\": \"Oslo, Norway\"}}");
         using (Session session = new Session(dir, profile)) {
             Play.Welcome(session);
             GameManager.Instance.Loginfb();
@@ -141,26 +144,34 @@ public class MenuTests {
             List<CountrySelectionEntry> entries = GameManager.Instance.countrySelectionWindow.countrySelectionList.entries;
             Assert.Equal(CountryArrays.Abbreviations.OrderBy(c => c, System.StringComparer.Ordinal), entries.Select(e => e.GetCountryCode()));
 
-            Vector3 anguilla = Camera.main.WorldToScreenPoint(entries.First(e => e.GetCountryCode() == "AI").transform.position);
-            Touch(session, "down", anguilla);
+            Transform finland = entries.First(e => e.GetCountryCode() == "FI").transform;
+            Vector3 first = Camera.main.WorldToScreenPoint(entries[0].transform.position);
+            Touch(session, "down", first);
             session.Execute("wait 0.5");
-            Touch(session, "up", anguilla);
+            Touch(session, "up", first);
             session.Execute("wait 0.1");
-            Touch(session, "down", anguilla);
-            session.Execute("wait 0.05");
-            Touch(session, "move", anguilla + new Vector3(0, 80, 0));
-            Touch(session, "up", anguilla + new Vector3(0, 80, 0));
-            session.Execute("wait 0.1");
-            Assert.Equal("FI", GameManager.Instance.PlayerCountryCode);
+            // The zone is 8 units (216 pixels) high around its centre; a drag starts on a flag in its third row.
+            Vector3 zone = Screen("ScrollZone"), from = Camera.main.WorldToScreenPoint(entries[14].transform.position);
+            Assert.True(Camera.main.WorldToScreenPoint(finland.position).y < zone.y - 216);
+            for (int i = 0; i < 10 && Camera.main.WorldToScreenPoint(finland.position).y < zone.y; i++) {
+                Touch(session, "down", from);
+                session.Execute("wait 0.05");
+                Touch(session, "move", from + new Vector3(0, 200, 0));
+                Touch(session, "up", from + new Vector3(0, 200, 0));
+                session.Execute("wait 0.1");
+            }
+            Assert.Equal("NO", GameManager.Instance.PlayerCountryCode);
 
-            Touch(session, "down", anguilla);
-            Touch(session, "up", anguilla);
+            Vector3 at = Camera.main.WorldToScreenPoint(finland.position);
+            Assert.InRange(at.y, zone.y, zone.y + 216);
+            Touch(session, "down", at);
+            Touch(session, "up", at);
             session.Execute("wait 1");
-            Assert.Equal("AI", GameManager.Instance.PlayerCountryCode);
+            Assert.Equal("FI", GameManager.Instance.PlayerCountryCode);
             Assert.False(Shown("CountrySelectionWindow"));
-            Assert.Equal("CountryFlag-ai", GameManager.Instance.countryButton.transform.Find("Flag").GetComponent<SpriteRenderer>().sprite.name);
+            Assert.Equal("CountryFlag-fi", GameManager.Instance.countryButton.transform.Find("Flag").GetComponent<SpriteRenderer>().sprite.name);
         }
-        Assert.Contains("\"PCC\":\"s:AI\"", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "PlayerPrefs.json")));
+        Assert.Contains("\"PCC\":\"s:FI\"", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "PlayerPrefs.json")));
     }
 
     [Fact]
@@ -172,7 +183,6 @@ public class MenuTests {
             session.Execute("send ControlsAdjustWindow Continue");
         }
         string prefs = System.IO.Path.Combine(dir, "PlayerPrefs.json");
-        System.IO.File.WriteAllText(prefs, System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(prefs), "\"AR\":\"i:0\",", ""));
         using (Session session = new Session(dir)) {
             session.Execute("wait 0.1");
             Assert.True(GameManager.Instance.askRating);

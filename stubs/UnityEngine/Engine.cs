@@ -39,7 +39,7 @@ namespace UnityEngine {
             Input.Reset();
             Random.rng = new System.Random(seed);
             Application.loadedLevel = 0;
-            AudioListener.volume = 1;
+            AudioListener.current = 1;
             AudioSource.lastPlayedClip = null;
             PreviewLabs.PlayerPrefs.Reload();
             FB.ResetState();
@@ -334,8 +334,8 @@ namespace UnityEngine {
                     if (Call(b, "Start") is IEnumerator routine) StartCoroutine(b, routine);
                 }
             }
-            foreach (MonoBehaviour b in behaviours.ToList()) {
-                if (Live(b) && b.started) Call(b, "Update");
+            foreach (MonoBehaviour b in behaviours.Where(b => Live(b) && b.started).ToList()) {
+                if (Live(b)) Call(b, "Update");
             }
             foreach (var invoke in invokes.ToList()) {
                 if (invoke.time <= Time.time + 1e-5f) {

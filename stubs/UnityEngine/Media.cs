@@ -185,7 +185,15 @@ namespace UnityEngine {
     }
 
     public static class AudioListener {
-        public static float volume = 1f;
+        internal static float current = 1f;
+        /// <summary>Prints the volume the game sets, as the device would play it.</summary>
+        public static float volume {
+            get { return current; }
+            set {
+                current = value;
+                Console.WriteLine("Audio: volume " + value);
+            }
+        }
     }
 
     public class Animator : Behaviour {
