@@ -124,6 +124,9 @@ public class SaveLoad : MonoBehaviour
 		// gm.SetLoadedPlayerCountryCode will be called in GameManager
 		gm.AlltimeBestResult = PreviewLabs.PlayerPrefs.GetFloat("ATBEST", 0.0f);
 
+		// Calculate alltimebest additional security values
+		gm.abrut = Time.time;
+		gm.abrs = PlayerControl.Calc(gm.AlltimeBestResult, gm.abrut);
 
 		// superskill distances
 		string skillString = PreviewLabs.PlayerPrefs.GetString("ST", "");
@@ -151,10 +154,18 @@ public class SaveLoad : MonoBehaviour
 					{
 						gm.superSkillDistances[dateString] = distance;
 
+						// Set up cheat protection, history recorded with 
+						gm.ssduts[dateString] = Time.time;
+						gm.ssds[dateString] = PlayerControl.Calc(distance, gm.ssduts[dateString]);
+
 						// some additional checks
 						if( dateString == gm.FormatAsDate(System.DateTime.Now) ) {
 							gm.todaysBestResult = distance;
 							gm.todayString = dateString;
+
+							// Set up cheat protection values
+							gm.tbrut = Time.time;
+							gm.tbrs = PlayerControl.Calc(gm.todaysBestResult, gm.tbrut);
 						}
 					}
 				}

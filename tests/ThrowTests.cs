@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -96,6 +97,26 @@ public class SaveLoadTests {
         using (Session session = new Session(dir)) {
             session.Execute("wait 0.1");
             Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+            Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
+        }
+    }
+    [Fact]
+    public void AVersion1SaveLoadsItsSuperSkillWithNoCheatAndIsWrittenBackAsVersion3() {
+        string dir = Play.TempDir();
+        Directory.CreateDirectory(dir);
+        DateTime now = DateTime.Now;
+        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), JsonSerializer.Serialize(new Dictionary<string, string> {
+            ["PrefsVersion"] = "s:1", ["ATBEST"] = "f:40", ["ST"] = "s:" + now.Year + "-" + now.Month + "-" + now.Day + ":40" }));
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal("Super Skill: 80", Play.Text("SuperSkillText"));
+            Assert.DoesNotContain(GA.events, e => e.StartsWith("Cheat"));
+            SaveLoad.Save();
+        }
+        Assert.Contains("\"PrefsVersion\":\"s:3\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(40, GameManager.Instance.AlltimeBestResult);
             Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
         }
     }
