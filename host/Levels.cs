@@ -221,9 +221,10 @@ public static class Levels {
         Transform s = scores.transform;
         GameObject scoresArea = Make("ScrollArea", s);
         scoresArea.AddComponent<BoxCollider>().size = new Vector3(12f, 4f, 0.1f);
-        scores.highScoreList = Make("HighScoreList", ScrollContent(scoresArea, 4f), 0, 2).AddComponent<MenuHighScoreList>();
+        tk2dUIScrollableArea scoresScroll = Scrollable(scoresArea, 4f);
+        scores.highScoreList = Make("HighScoreList", scoresScroll.contentContainer.transform, 0, 2).AddComponent<MenuHighScoreList>();
         scores.highScoreList.entryPrefab = listEntry;
-        scores.highScoreList.scrollableArea = scoresArea.GetComponent<tk2dUIScrollableArea>();
+        scores.highScoreList.scrollableArea = scoresScroll;
         scores.inviteFriendsButton = Make("InviteFriendsButton", s, -4, -4);
         scores.loginFacebookButton = Make("LoginFacebookButton", s, -4, -4);
         scores.nextHighScoreListButton = Make("NextListButton", s, 0, -4);
@@ -259,20 +260,21 @@ public static class Levels {
         BoxCollider zoneBox = scrollZone.AddComponent<BoxCollider>();
         zoneBox.size = new Vector3(16f / 0.6f, 8f / 0.6f, 0.1f);
         countries.scrollAreaCollider = zoneBox;
-        GameObject list = Make("CountryList", ScrollContent(scrollZone, 8f / 0.6f), 7f / 0.6f, 3f / 0.6f);
+        tk2dUIScrollableArea countriesScroll = Scrollable(scrollZone, 8f / 0.6f);
+        GameObject list = Make("CountryList", countriesScroll.contentContainer.transform, 7f / 0.6f, 3f / 0.6f);
         list.transform.localScale = new Vector3(-1f, 1f, 1f);
         countries.countrySelectionList = list.AddComponent<MenuCountrySelectionList>();
         countries.countrySelectionList.entryPrefab = selectionEntry;
-        countries.countrySelectionList.scrollableArea = scrollZone.GetComponent<tk2dUIScrollableArea>();
+        countries.countrySelectionList.scrollableArea = countriesScroll;
         manager.countrySelectionWindowPrefab = Engine.Prefab(countries);
     }
 
     /// <summary>A scrollable area on the object, scrolling a new content container that sits at its centre.</summary>
-    static Transform ScrollContent(GameObject area, float visibleLength) {
+    static tk2dUIScrollableArea Scrollable(GameObject area, float visibleLength) {
         tk2dUIScrollableArea scrollable = area.AddComponent<tk2dUIScrollableArea>();
         scrollable.contentContainer = Make("Content", area.transform);
         scrollable.VisibleAreaLength = visibleLength;
-        return scrollable.contentContainer.transform;
+        return scrollable;
     }
 
     static void BuildSplash() {

@@ -72,6 +72,16 @@ public class SaveLoadTests {
         File.WriteAllText(file, JsonSerializer.Serialize(prefs));
     }
 
+    /// <summary>The save was written back as version 3, and the next start loads its best with no checksum error.</summary>
+    static void NextStartLoadsVersion3(string dir, float best) {
+        Assert.Contains("\"PrefsVersion\":\"s:3\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+        using (Session session = new Session(dir)) {
+            session.Execute("wait 0.1");
+            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
+            Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
+        }
+    }
+
     [Fact]
     public void AnEditedBestFailsTheChecksumAndResetsTheScores() {
         string dir = ThrowAndSave(out float best);
@@ -93,13 +103,9 @@ public class SaveLoadTests {
             Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
             SaveLoad.Save();
         }
-        Assert.Contains("\"PrefsVersion\":\"s:3\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
-        using (Session session = new Session(dir)) {
-            session.Execute("wait 0.1");
-            Assert.Equal(best, GameManager.Instance.AlltimeBestResult);
-            Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
-        }
+        NextStartLoadsVersion3(dir, best);
     }
+
     [Fact]
     public void AVersion1SaveLoadsItsSuperSkillWithNoCheatAndIsWrittenBackAsVersion3() {
         string dir = Play.TempDir();
@@ -113,11 +119,6 @@ public class SaveLoadTests {
             Assert.DoesNotContain(GA.events, e => e.StartsWith("Cheat"));
             SaveLoad.Save();
         }
-        Assert.Contains("\"PrefsVersion\":\"s:3\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
-        using (Session session = new Session(dir)) {
-            session.Execute("wait 0.1");
-            Assert.Equal(40, GameManager.Instance.AlltimeBestResult);
-            Assert.DoesNotContain(Engine.log, line => line.Contains("wrong checksum"));
-        }
+        NextStartLoadsVersion3(dir, 40);
     }
 }
