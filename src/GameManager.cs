@@ -1149,6 +1149,9 @@ public class GameManager : Singleton<GameManager> {
                 Debug.LogError("GameManager::GetScoresFromServer - got null from request.GetScores");
                 GA.API.Design.NewEvent("GetScores:Failure:NullFromServer", Time.realtimeSinceStartup);
             } 
+            if (currentSOMEStatus == SOMEStatus.fetchingInfo || currentSOMEStatus == SOMEStatus.fetchingUpdatedInfo) {
+                SetSOMEStatusOnFailure();
+            }
             yield break;
         }
         

@@ -436,6 +436,9 @@ public class PlayerControl : Singleton<PlayerControl>
 		else
 		{
 			javelin.transform.localPosition = Vector3.zero;
+			// A release with no press, such as of a press held from before the run, must not end
+			// the aiming to come at once.
+			throwButtonReleased = false;
 		}
 		
         if(Time.time - lastRunSpeedLogTime > 0.1f)

@@ -144,7 +144,7 @@ public class ResultWindowController : WindowController {
 				friendTopText.gameObject.SetActive(true);
 			} else 
 			{
-				friendTopGoldenText.text = string.Format("Beat " + gameManager.targetFriendTopEntry.playerName + " by {0:0.00}", -scoreDif) + " m!!";
+				friendTopGoldenText.text = string.Format("Beat {0} by {1:0.00}", gameManager.targetFriendTopEntry.playerName, -scoreDif) + " m!!";
 				friendTopGoldenText.gameObject.SetActive(true);
 			}
 

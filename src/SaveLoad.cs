@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -84,7 +85,7 @@ public class SaveLoad : MonoBehaviour
 					if( !String.IsNullOrEmpty(skillString) ) {
 						skillString += ",";
 					}
-					skillString += gm.FormatAsDate(stepper) + ":" + gm.superSkillDistances[gm.FormatAsDate(stepper)];
+					skillString += gm.FormatAsDate(stepper) + ":" + gm.superSkillDistances[gm.FormatAsDate(stepper)].ToString(CultureInfo.InvariantCulture);
 				}
 				else {
 					// this shouldn't happen, user scored a great result that can't be saved
@@ -146,7 +147,7 @@ public class SaveLoad : MonoBehaviour
 					string dateString = info[0];
 					string distanceString = info[1];
 					float distance = 0.0f;
-					if( !float.TryParse(distanceString, out distance) )
+					if( !float.TryParse(distanceString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out distance) )
 					{
 						Debug.LogError("SaveLoad::LoadV1 - could not parse float from " + distanceString);
 					}
@@ -233,7 +234,7 @@ public class SaveLoad : MonoBehaviour
 					string dateString = info[0];
 					string distanceString = info[1];
 					float distance = 0.0f;
-					if( !float.TryParse(distanceString, out distance) )
+					if( !float.TryParse(distanceString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out distance) )
 					{
 						Debug.LogError("SaveLoad::LoadV2 - could not parse float from " + distanceString);
 					}
@@ -340,7 +341,7 @@ public class SaveLoad : MonoBehaviour
 					string dateString = info[0];
 					string distanceString = info[1];
 					float distance = 0.0f;
-					if( !float.TryParse(distanceString, out distance) )
+					if( !float.TryParse(distanceString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out distance) )
 					{
 						Debug.LogError("SaveLoad::LoadV3 - could not parse float from " + distanceString);
 					}
@@ -407,9 +408,10 @@ public class SaveLoad : MonoBehaviour
 	{
 		ASCIIEncoding enc = new ASCIIEncoding();
 		
-		SHA1 sha1 = new SHA1CryptoServiceProvider();
-		
-		byte[] hashBytes = sha1.ComputeHash( enc.GetBytes(source) );
+		byte[] hashBytes;
+		using( SHA1 sha1 = new SHA1CryptoServiceProvider() ) {
+			hashBytes = sha1.ComputeHash( enc.GetBytes(source) );
+		}
 		
 		StringBuilder hashStr = new StringBuilder();
 		foreach (byte b in hashBytes)

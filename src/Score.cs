@@ -50,6 +50,10 @@ public class Score : Singleton<Score>
 		if( Singleton<GameManager>.Instance.IsHelpOn() ) {
 			scoreGuiText.text = "Throw Help";
 		}
+		else if( playerControl == null ) {
+			// InitSelf has not found the player yet
+			return;
+		}
 		else if( playerControl.transform.position.x <= throwLine.transform.position.x &&
 		        playerControl.GetJavelin().IsFlying() ) {
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Security.Cryptography;
 using System.Text;
+using System.Globalization;
 
 public class SelsarenScoresApi : Singleton<SelsarenScoresApi>
 {
@@ -184,10 +185,10 @@ public class SelsarenScoresUpdateRequest : SelsarenScoresRequest
 			}
 
 			if ( scoreInfo.score != 0)
-				scoreProperties["s"] = scoreInfo.score.ToString();
+				scoreProperties["s"] = scoreInfo.score.ToString(CultureInfo.InvariantCulture);
 
 			if ( scoreInfo.topScore != 0)
-				scoreProperties["ts"] = scoreInfo.topScore.ToString();
+				scoreProperties["ts"] = scoreInfo.topScore.ToString(CultureInfo.InvariantCulture);
 
 			if ( !string.IsNullOrEmpty(scoreInfo.appData))
 				scoreProperties["d"] = scoreInfo.appData;

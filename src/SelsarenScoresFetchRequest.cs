@@ -164,9 +164,10 @@ public class SelsarenScoresFetchRequest : SelsarenScoresRequest
 		{
 			List<object> scoreEntryList = (List<object>)scoresObject[scoreType];
 
-			int scoreCounter = 0;
+			int scoreCounter = -1;
 			foreach( object scoreEntry in scoreEntryList )
 			{
+				scoreCounter++;
 				Dictionary<string, object> scoreEntryObj = (Dictionary<string, object>)scoreEntry;
 
                 playerId = null;
@@ -196,7 +197,7 @@ public class SelsarenScoresFetchRequest : SelsarenScoresRequest
 						continue;
 					}
 				}
-				if( !float.TryParse((string)scoreValue, out scoreFloat) ) {
+				if( !float.TryParse((string)scoreValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out scoreFloat) ) {
 					Debug.LogError("SelsarenScoresFetchRequest::GetScores - could not parse float score from s '" + scoreValue + "' in JSON object at index " + scoreCounter + ". JSON Response: " + responseJson);
 					continue;
 				}
@@ -227,7 +228,6 @@ public class SelsarenScoresFetchRequest : SelsarenScoresRequest
                 }
 
 				scoreInfos.Add(scoreInfo);
-				scoreCounter++;
 			}
 		}
 

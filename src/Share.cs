@@ -89,6 +89,8 @@ public class Share : Singleton<Share>{
 		
 			screenshot.SetPixels(xp,yp,rw,rh,ssPixels);
 			
+			if(rwatermark != watermark)
+				Object.DestroyObject(rwatermark);
 		}
 
 		var bytes = screenshot.EncodeToPNG();  

@@ -156,10 +156,10 @@ public class SimpleObjectMover : MonoBehaviour {
 			// SmoothDamp close the gap faster.
 			float reachTime = (targetHoverTime - (Time.time - targetHoverStartTime));
 			
-			// The damped value is used as a fraction of the displacement, not a distance.
+			// The damped value is the distance to move this step, taken along the displacement.
 			movePercent = Mathf.SmoothDamp(0, distance, ref currentTargetingSpeed, reachTime );
 			
-			Vector2 addVelocity = movePercent * displacement;
+			Vector2 addVelocity = movePercent * displacement.normalized;
 			
 			if(Time.deltaTime > 0)
 				speed = addVelocity / Time.deltaTime;

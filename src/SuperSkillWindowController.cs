@@ -11,6 +11,7 @@ public class SuperSkillWindowController : WindowController {
 		explainText.text += "Alltime best result and \nbest of last 7 days increase the skill.\n\n";
 		GameManager gm = GameManager.Instance;
 		bool somePrinted = false;
+		float todaysPart = 0;
 		if(gm.AlltimeBestResult > 0) {
 			explainText.text += "Alltime best +" + Mathf.RoundToInt(gm.AlltimeBestResult) + ".";
 			somePrinted = true;
@@ -21,14 +22,14 @@ public class SuperSkillWindowController : WindowController {
 				explainText.text += " ";
 			explainText.text += "Today +" + Mathf.RoundToInt(gm.todaysBestResult) + ".";
 			somePrinted = true;
+			todaysPart = gm.todaysBestResult;
 		}
 		
-		// The comparison uses today's best alone, while the printed difference also subtracts the
-		// all-time best, so it can be zero or negative.
-		if(gm.player.superSkill > gm.todaysBestResult) {
+		// What the skill holds beyond the all-time best and today's best comes from earlier days.
+		if(gm.player.superSkill > todaysPart + gm.AlltimeBestResult) {
 			if(somePrinted)
 				explainText.text += " ";
-			explainText.text += "Earlier +" + Mathf.RoundToInt(gm.player.superSkill - gm.todaysBestResult - gm.AlltimeBestResult) + ".";
+			explainText.text += "Earlier +" + Mathf.RoundToInt(gm.player.superSkill - todaysPart - gm.AlltimeBestResult) + ".";
 			somePrinted = true;
 		}
 

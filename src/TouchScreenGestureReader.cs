@@ -70,9 +70,9 @@ public class TouchScreenGestureReader : MonoBehaviour {
 				case TouchPhase.Began:
 					if(activeGestures.ContainsKey(touch.fingerId))
 					{
-						// A duplicate Began for a known finger stops processing all remaining
-						// touches in this frame, not just this one.
-						return;
+						// A duplicate Began for a known finger is skipped; the other touches of
+						// this frame are still handled.
+						break;
 					}
 					GestureInfo newGesture = new GestureInfo();
 					newGesture.AddTouch(touch);
@@ -88,9 +88,9 @@ public class TouchScreenGestureReader : MonoBehaviour {
 				case TouchPhase.Ended:
 					HandleTouchEnded(touch);
 					break;
-				// Cancelled touches are ignored here, so their gesture entries stay until a later
-				// Ended for the same finger id.
+				// A cancelled touch drops its gesture, so the finger id can begin a new one.
 				case TouchPhase.Canceled:
+					HandleTouchCanceled(touch);
 					break;
 				default:
 					
@@ -147,8 +147,8 @@ public class TouchScreenGestureReader : MonoBehaviour {
 		
 		
 		
-		// Tap check
-		if(touch.tapCount > 0) {
+		// Tap check: a touch that moved past the tap move limit or was held too long is no tap
+		if(touch.tapCount > 0 && totalDeltaPositionMagnitude <= tapMoveLimit && gestureInfo.GetTotalDeltaTime() <= singleTapTimeLimit) {
 			foreach(TapHandler toInvoke in tapHandlers)
 			{
 				toInvoke(touch.fingerId, touch.tapCount, gestureInfo);

@@ -92,5 +92,13 @@ public class FacebookTests {
             Assert.Contains("Facebook:LoginFailed", GA.events);
             Assert.True(GameManager.Instance.IsPlayerLoginFailed());
         }
+        // The scores server ignores the fetch that ends the login.
+        string ignored = Play.TempDir();
+        using (Session session = new Session(ignored, WriteProfile(ignored, ""))) {
+            SelsarenScoresApi.Instance.appKey = "wrong";
+            Login(session);
+            Assert.False(GameManager.Instance.IsPlayerLoggingIn());
+            Assert.True(GameManager.Instance.IsPlayerLoginFailed());
+        }
     }
 }

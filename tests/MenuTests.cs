@@ -122,7 +122,7 @@ public class MenuTests {
             session.Execute("wait 1");
             string text = Play.Text("SuperSkillWindow/Explanation");
             Assert.StartsWith("Train to max up your Super Skill!", text);
-            Assert.EndsWith("Alltime best +" + Mathf.RoundToInt(best) + ". Today +" + Mathf.RoundToInt(best) + ". Earlier +0.", text);
+            Assert.EndsWith("Alltime best +" + Mathf.RoundToInt(best) + ". Today +" + Mathf.RoundToInt(best) + ".", text);
             session.Execute("send SuperSkillWindow Continue");
             session.Execute("wait 1");
             Assert.False(Shown("SuperSkillWindow"));

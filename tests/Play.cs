@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -45,6 +46,20 @@ public static class Play {
         session.Execute("release ThrowButton");
         session.Execute("wait 6");
     }
+}
+
+/// <summary>A device whose locale writes a decimal comma, until disposed.</summary>
+public sealed class CommaLocale : IDisposable {
+    readonly CultureInfo before = CultureInfo.CurrentCulture;
+
+    public CommaLocale() {
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+    }
+
+    public void Dispose() { CultureInfo.CurrentCulture = before; }
 }
 
 public static class Console2 {

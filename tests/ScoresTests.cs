@@ -17,6 +17,7 @@ public class ScoresTests {
         string scores = Path.Combine(Play.TempDir(), "scores.json");
         string dir = Play.TempDir();
         float best;
+        using (new CommaLocale())
         using (Session session = new Session(dir, Profile(dir), scores)) {
             Play.Throw(session);
             best = Score.Instance.score;
@@ -26,6 +27,7 @@ public class ScoresTests {
             session.Execute("wait 1");
             Assert.True(GameManager.Instance.IsPlayerLoggedIn());
         }
+        using (new CommaLocale())
         using (Session session = new Session(Play.TempDir(), null, scores)) {
             session.Execute("wait 0.5");
             GameManager gm = GameManager.Instance;

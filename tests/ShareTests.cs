@@ -95,6 +95,13 @@ public class SmallBehaviourTests {
             Assert.True(probe.reached);
             Assert.InRange(((Vector2)button.transform.localPosition - new Vector2(3, -2)).magnitude, 0f, 0.23f);
             Assert.Equal(Vector2.zero, mover.hoverTargetPosition);
+            // With no hover time left, a far target is reached in a step, not passed.
+            probe.reached = false;
+            mover.targetHoverTime = 0;
+            mover.hoverTargetPosition = new Vector2(11, -8);
+            session.Execute("wait 0.05");
+            Assert.True(probe.reached);
+            Assert.InRange(((Vector2)button.transform.localPosition - new Vector2(11, -8)).magnitude, 0f, 0.23f);
         }
     }
 
@@ -119,7 +126,15 @@ public class SmallBehaviourTests {
             session.Execute("wait 0.05");
             session.Execute("touch up 300 100");
             session.Execute("wait 0.1");
-            Assert.Equal(new[] { "press", "move", "tap1", "move", "release-move" }, calls);
+            Assert.Equal(new[] { "press", "move", "move", "release-move" }, calls);
+            calls.Clear();
+            session.Execute("touch down 100 100");
+            Input.QueueTouch(TouchPhase.Canceled, new Vector2(100, 100));
+            session.Execute("wait 0.05");
+            session.Execute("touch down 100 100");
+            session.Execute("touch up 100 100");
+            session.Execute("wait 0.05");
+            Assert.Equal(new[] { "press", "press", "tap1", "release" }, calls);
         }
     }
 

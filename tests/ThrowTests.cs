@@ -10,6 +10,7 @@ public class ThrowTests {
     public void RunUpAndThrowScoresShowsTheResultAndKeepsTheBest() {
         string dir = Play.TempDir();
         float best;
+        using (new CommaLocale())
         using (Session session = new Session(dir)) {
             Play.Welcome(session);
             Assert.Equal(1, GameManager.Instance.GetThrowNumber());
@@ -43,7 +44,12 @@ public class ThrowTests {
     [Fact]
     public void SlidingPastTheThrowLineStepsOverAndReloadsWithNoScore() {
         using (Session session = new Session(Play.TempDir())) {
+            // The throw button is held from before the run and let go while running: the later
+            // press aims and does not throw at once.
+            session.Execute("press ThrowButton");
             Play.RunUp(session);
+            session.Execute("release ThrowButton");
+            session.Execute("wait 0.1");
             session.Execute("press ThrowButton");
             session.Execute("wait 3");
             Assert.Equal("Stepped over!", Play.Text("Score"));
