@@ -590,14 +590,14 @@ public class GameManager : Singleton<GameManager> {
             buttonScale = 1.0f;
             return;
         }
-        float screenHeightaInches1 = height / dpi * 25.4f;
+        float screenHeightMms = height / dpi * 25.4f;
         Vector3 position = tBut.collider.bounds.center;
-        float doubleRadiusTracker = tBut.collider.bounds.extents.x;
+        float buttonRadius = tBut.collider.bounds.extents.x;
         Vector2 screenPos1 = Camera.main.WorldToScreenPoint(position);
-        Vector2 screenPos2 = Camera.main.WorldToScreenPoint(position + new Vector3(doubleRadiusTracker, 0, 0));
+        Vector2 screenPos2 = Camera.main.WorldToScreenPoint(position + new Vector3(buttonRadius, 0, 0));
         float radiusPixels = (screenPos1 - screenPos2).magnitude;
         float radiusMms = radiusPixels / dpi * 25.4f;
-        float scaleWeNeed = Mathf.Min(15f/*mm*/ / radiusMms, screenHeightaInches1 / 4f/*mm*/ / radiusMms);
+        float scaleWeNeed = Mathf.Min(15f/*mm*/ / radiusMms, screenHeightMms / 4f/*mm*/ / radiusMms);
         buttonScale = scaleWeNeed;
     }
 
@@ -1132,8 +1132,8 @@ public class GameManager : Singleton<GameManager> {
         //  b) alltime
         Dictionary<string, object> topDetails = request.GetTopDetails(WorldAlltimeTop.listName);
             if (topDetails != null && topDetails.ContainsKey("score_count")) {
-                long friendTopEntries = (long)(topDetails["score_count"]);
-                WorldAlltimeTop.MaxEntries = (int)friendTopEntries;
+                long worldAlltimeTopEntries = (long)(topDetails["score_count"]);
+                WorldAlltimeTop.MaxEntries = (int)worldAlltimeTopEntries;
             }
 
         // 2. insert new data

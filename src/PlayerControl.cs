@@ -625,13 +625,13 @@ public class PlayerControl : Singleton<PlayerControl>
 						// Seconds between landing and the tap. Example: 0.2 s gives a direction of
 						// (1.2, 0.5) and a multiplier of 0.8. At 0.7 s or later the multiplier
 						// stays at the 0.3 floor.
-						float droneTime = stepStart - groundedTime;
-						Vector2 forceVector = new Vector2(1 + droneTime, 0.5f);
+						float timeSinceLanding = stepStart - groundedTime;
+						Vector2 forceVector = new Vector2(1 + timeSinceLanding, 0.5f);
 						if(forceVector.x < 0)
 						{
 							forceVector.x = 0;
 						}
-						float forceMultiplier = 1 - Mathf.Abs(droneTime);
+						float forceMultiplier = 1 - Mathf.Abs(timeSinceLanding);
 						if(forceMultiplier < 0.3f)
 						{
 							forceMultiplier = 0.3f;

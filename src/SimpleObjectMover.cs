@@ -149,7 +149,7 @@ public class SimpleObjectMover : MonoBehaviour {
 			Vector2 target = hoverTargetPosition;
 			Vector2 displacement = target - hoverCenterPosition;
 			
-			float movePercent;
+			float moveDistance;
 			
 			float distance = displacement.magnitude;
 			// Remaining time shrinks toward zero and below as the deadline passes, which makes
@@ -157,9 +157,9 @@ public class SimpleObjectMover : MonoBehaviour {
 			float reachTime = (targetHoverTime - (Time.time - targetHoverStartTime));
 			
 			// The damped value is the distance to move this step, taken along the displacement.
-			movePercent = Mathf.SmoothDamp(0, distance, ref currentTargetingSpeed, reachTime );
+			moveDistance = Mathf.SmoothDamp(0, distance, ref currentTargetingSpeed, reachTime );
 			
-			Vector2 addVelocity = movePercent * displacement.normalized;
+			Vector2 addVelocity = moveDistance * displacement.normalized;
 			
 			if(Time.deltaTime > 0)
 				speed = addVelocity / Time.deltaTime;

@@ -51,11 +51,10 @@ public class TouchScreenGestureReader : MonoBehaviour {
 			dpi = 219; // Use same as iPad mini Retina as GalaxyS3 instead of 160 dpi (Fixes mouse emulation on PC)
 		}
 		
-		float mmToInches = 25.4f;
+		float mmPerInch = 25.4f;
 		
-		// The variable holds millimetres per inch: 25.4. At 300 dpi the default 3 mm gives about
-		// 35 pixels.
-		float dotsPerMillimeter = dpi / mmToInches;
+		// At 300 dpi the default 3 mm gives about 35 pixels.
+		float dotsPerMillimeter = dpi / mmPerInch;
 		
 		tapMoveLimit = dotsPerMillimeter * tapMoveLimitInMM;//  in pixels, calculated/loaded from tapMoveLimitInMM
 
