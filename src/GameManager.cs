@@ -1398,8 +1398,7 @@ public class GameManager : Singleton<GameManager> {
 
 
     public bool IsPlayerLoggedIn() {
-        bool fbIsLoggedIn = true;
-        fbIsLoggedIn = FB.IsLoggedIn;
+        bool fbIsLoggedIn = FB.IsLoggedIn;
         if (fbIsLoggedIn) {
             if (currentSOMEStatus == SOMEStatus.connected ||
                 currentSOMEStatus == SOMEStatus.sendingUpdatedInfo ||
@@ -1763,7 +1762,7 @@ public class GameManager : Singleton<GameManager> {
         List<string> nonPlayingFriendIds = GetNonPlayingFriendIds();
         int invitedFriendsCount = 0;
         foreach (string invitedFriendIdRaw in invitedFriends) {
-            string friendId = (string)invitedFriendIdRaw;
+            string friendId = invitedFriendIdRaw;
 
             if (!nonPlayingFriendIds.Contains(friendId)) {
                 string deleteApiPath;

@@ -36,7 +36,7 @@ public class MenuHighScoreListEntry : MonoBehaviour {
 		// Changes sharedMaterial, which affects every renderer that uses it. If the shader is
 		// missing, only the color changes.
 		MeshRenderer renderer = 
-				nameTextSysFont.GetComponent<MeshRenderer>() as MeshRenderer;
+				nameTextSysFont.GetComponent<MeshRenderer>();
 
 		Material mat = renderer.sharedMaterial;
 		mat.color = Singleton<GameManager>.Instance.sysFontColor;

@@ -156,9 +156,9 @@ public class PlayerControl : Singleton<PlayerControl>
 		}
         throwButton = GameObject.Find("ThrowButton").GetComponent<tk2dUIItem>();
 		
-		rightStepButtonSprite = rightStepButton.GetComponentInChildren<tk2dSprite>() as tk2dSprite;
-		leftStepButtonSprite = leftStepButton.GetComponentInChildren<tk2dSprite>() as tk2dSprite;
-		throwButtonSprite = throwButton.GetComponentInChildren<tk2dSprite>() as tk2dSprite;
+		rightStepButtonSprite = rightStepButton.GetComponentInChildren<tk2dSprite>();
+		leftStepButtonSprite = leftStepButton.GetComponentInChildren<tk2dSprite>();
+		throwButtonSprite = throwButton.GetComponentInChildren<tk2dSprite>();
 		
 		throwButton.OnDown += OnThrowButtonDown;
 		throwButton.OnRelease += OnThrowButtonReleased;

@@ -8,8 +8,7 @@ public class ScoreShadow : MonoBehaviour
 	void Awake()
 	{
 		// manual offset with scores
-		Vector3 pos = transform.position;
-		pos = new Vector3( guiCopy.transform.position.x,
+		Vector3 pos = new Vector3( guiCopy.transform.position.x,
 		                  guiCopy.transform.position.y-0.005f,
 		                  guiCopy.transform.position.z-1.0f);
 		transform.position = pos;
